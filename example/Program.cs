@@ -124,24 +124,11 @@ internal static class Program
     }
 
     /// <summary>
-    /// Runs OnGUI for the player's input, if any, then OnGUI for the repaint, which is what the
-    /// window shows; the game locks the cursor, then LateUpdate runs. After a key or a click the
-    /// window, when shown, and the cursor are printed.
+    /// Runs a frame; after a key or a click, prints the window, when shown, and the cursor.
     /// </summary>
     private static void Frame(GameObject manager, Event input)
     {
-        if (input != null)
-        {
-            Event.current = input;
-            manager.SendMessage("OnGUI");
-        }
-        GUILayout.Lines.Clear();
-        Event.current = new Event { type = EventType.Repaint };
-        manager.SendMessage("OnGUI");
-        Cursor.lockState = CursorLockMode.Locked;
-        Cursor.visible = false;
-        manager.SendMessage("LateUpdate");
-
+        PlayerLoop.Frame(manager, input);
         if (input == null)
             return;
         foreach (string drawn in GUILayout.Lines)

@@ -43,19 +43,11 @@ namespace PeakSeededLoot.Tests
         }
 
         /// <summary>
-        /// One frame as the example runs it: OnGUI for the input, OnGUI for the repaint (whose
-        /// drawing is returned), the game's cursor lock, then LateUpdate.
+        /// Runs a frame as the example does and returns what the window showed.
         /// </summary>
         internal static List<string> Frame(Event input)
         {
-            Event.current = input;
-            Manager.SendMessage("OnGUI");
-            GUILayout.Lines.Clear();
-            Event.current = new Event { type = EventType.Repaint };
-            Manager.SendMessage("OnGUI");
-            Cursor.lockState = CursorLockMode.Locked;
-            Cursor.visible = false;
-            Manager.SendMessage("LateUpdate");
+            PlayerLoop.Frame(Manager, input);
             return GUILayout.Lines.ToList();
         }
 

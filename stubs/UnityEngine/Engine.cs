@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Unity engine, which does not run here: objects, components, maths and the
- * global random generator, as src/ and the other stand-ins call them. GUI.cs holds the drawing
+ * global random generator and the player loop, as src/ and the other stand-ins call them. GUI.cs holds the drawing
  * and input part.
  */
 using System;
@@ -217,5 +217,30 @@ namespace UnityEngine
 
     public class MonoBehaviour : Component
     {
+    }
+
+    /// <summary>
+    /// The engine's player loop, which the host runs one frame at a time.
+    /// </summary>
+    public static class PlayerLoop
+    {
+        /// <summary>
+        /// Runs OnGUI for the player's input, if any, then OnGUI for the repaint, whose drawing
+        /// GUILayout.Lines then holds; the game in play locks the cursor, then LateUpdate runs.
+        /// </summary>
+        public static void Frame(GameObject host, Event input)
+        {
+            if (input != null)
+            {
+                Event.current = input;
+                host.SendMessage("OnGUI");
+            }
+            GUILayout.Lines.Clear();
+            Event.current = new Event { type = EventType.Repaint };
+            host.SendMessage("OnGUI");
+            Cursor.lockState = CursorLockMode.Locked;
+            Cursor.visible = false;
+            host.SendMessage("LateUpdate");
+        }
     }
 }
