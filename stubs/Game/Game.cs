@@ -83,7 +83,7 @@ public class Spawner : MonoBehaviour
 namespace Peak
 {
     /// <summary>
-    /// An amulet statue: its item is one of its props, in slot order.
+    /// An amulet statue: its item is one of its props, picked with the engine's generator.
     /// </summary>
     public class PropSpawner_AmuletStatues : Spawner
     {

@@ -1,7 +1,7 @@
 /*
- * Stand-in for the Unity engine, which does not run here: objects, components, maths and the
- * global random generator and the player loop, as src/ and the other stand-ins call them. GUI.cs holds the drawing
- * and input part.
+ * Stand-in for the Unity engine, which does not run here: objects, components, maths, the
+ * global random generator and the player loop, as src/ and the other stand-ins call them. GUI.cs
+ * holds the drawing and input part.
  */
 using System;
 using System.Collections.Generic;
