@@ -1269,7 +1269,7 @@ namespace PeakSeededLoot
 
                 // A generic method definition cannot be patched directly; each closed instance is
                 // a separate method to Harmony, so each element type gets its own patch.
-                MethodInfo instance1 =
+                MethodInfo kvpInstance =
                     generic.MakeGenericMethod(
                         typeof(
                             System.Collections.Generic.KeyValuePair
@@ -1280,7 +1280,7 @@ namespace PeakSeededLoot
                 // The prefixes are looked up by name with NonPublic and Static, so renaming them
                 // or making them public breaks this lookup.
                 harmony.Patch(
-                    instance1,
+                    kvpInstance,
                     prefix:
                         new HarmonyMethod(
                             typeof(RandomSel)
@@ -1292,7 +1292,7 @@ namespace PeakSeededLoot
                         )
                 );
 
-                MethodInfo instance2 =
+                MethodInfo spotInstance =
                     generic.MakeGenericMethod(
                         typeof(
                             Spawner.WeightedSpawnPointEntry
@@ -1300,7 +1300,7 @@ namespace PeakSeededLoot
                     );
 
                 harmony.Patch(
-                    instance2,
+                    spotInstance,
                     prefix:
                         new HarmonyMethod(
                             typeof(RandomSel)
