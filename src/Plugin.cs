@@ -947,20 +947,18 @@ namespace PeakSeededLoot
 
             for (int i = 0; i < PhaseNames.Length; i++)
             {
-                int index = i;
-
                 GUIStyle style =
-                    IsPhaseActive(index)
+                    IsPhaseActive(i)
                     ? _phaseActiveStyle
                     : _phaseButtonStyle;
 
                 if (GUILayout.Button(
-                    PhaseNames[index],
+                    PhaseNames[i],
                     style,
                     GUILayout.Height(38)
                 ))
                 {
-                    ApplyPhase(index);
+                    ApplyPhase(i);
                 }
             }
 
@@ -1271,10 +1269,7 @@ namespace PeakSeededLoot
                 // a separate method to Harmony, so each element type gets its own patch.
                 MethodInfo kvpInstance =
                     generic.MakeGenericMethod(
-                        typeof(
-                            System.Collections.Generic.KeyValuePair
-                            <ushort,int>
-                        )
+                        typeof(KeyValuePair<ushort, int>)
                     );
 
                 // The prefixes are looked up by name with NonPublic and Static, so renaming them
@@ -1313,8 +1308,7 @@ namespace PeakSeededLoot
                 );
 
                 Log.LogInfo(
-                    "RandomSelection patchee "
-                    + "(2 variantes)"
+                    "RandomSelection patchee (2 variantes)"
                 );
             }
             catch (Exception ex)
@@ -1481,20 +1475,9 @@ namespace PeakSeededLoot
         /// one list shifts the numbers every later pick draws from the shared generator.
         /// </summary>
         private static bool PrefixKvp(
-            IEnumerable
-            <
-                System.Collections.Generic.KeyValuePair
-                <ushort,int>
-            > __0,
-            Func
-            <
-                System.Collections.Generic.KeyValuePair
-                <ushort,int>
-            ,
-            int
-            > __1,
-            ref System.Collections.Generic.KeyValuePair
-            <ushort,int> __result
+            IEnumerable<KeyValuePair<ushort, int>> __0,
+            Func<KeyValuePair<ushort, int>, int> __1,
+            ref KeyValuePair<ushort, int> __result
         )
         {
             System.Random rng =
@@ -1515,10 +1498,8 @@ namespace PeakSeededLoot
         /// it exactly.
         /// </summary>
         private static bool PrefixSpot(
-            IEnumerable
-            <Spawner.WeightedSpawnPointEntry> __0,
-            Func
-            <Spawner.WeightedSpawnPointEntry,int> __1,
+            IEnumerable<Spawner.WeightedSpawnPointEntry> __0,
+            Func<Spawner.WeightedSpawnPointEntry, int> __1,
             ref Spawner.WeightedSpawnPointEntry __result
         )
         {
