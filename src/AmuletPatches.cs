@@ -6,9 +6,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using BepInEx.Logging;
 using HarmonyLib;
-using Photon.Pun;
 using UnityEngine;
 
 namespace PeakSeededLoot

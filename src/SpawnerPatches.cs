@@ -4,9 +4,7 @@
  * Plugin.ComputeSeed for that spawner. The matching finalizer puts back what was saved. Harmony
  * carries the saved pair from prefix to finalizer through __state.
  */
-using System;
 using HarmonyLib;
-using Photon.Pun;
 using UnityEngine;
 
 namespace PeakSeededLoot
